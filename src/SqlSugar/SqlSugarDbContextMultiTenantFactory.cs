@@ -219,7 +219,7 @@ namespace BelteLin.DbContext.SqlSugar
                         {
                             // Only the routes for the requested key are cached under the combined
                             // key. If none match, nothing is cached and the caller throws.
-                            var get = DbContextRouteInfo.Where(w => w.DbKey.Equals(dbkey));
+                            var get = DbContextRouteInfo.Where(w => w.DbKey.Equals(dbkey, StringComparison.OrdinalIgnoreCase));
                             if (get != null && get.Count() > 0)
                             {
                                 SugarClient.Instance.add(db_key, get.ToList());
