@@ -100,5 +100,19 @@ namespace BelteLin.DbContext.SqlSugar.Tests
             Assert.Same(first, singleton.CreateScope().ServiceProvider.GetRequiredService<ISqlSugarDbContextFactory>());
             Assert.Empty(new ServiceCollection().AddSqlSugarDbContext(Config(TwoDatabases), (ServiceLifetime)7));
         }
+
+        private class Order
+        {
+        }
+
+        [Fact]
+        public void RepositoryFactory_GivesARepositoryOnTheDefaultDatabase()
+        {
+            var services = new ServiceCollection().AddSqlSugarDbContext(Config(TwoDatabases)).AddSqlSugarDbRepository();
+
+            var repository = services.BuildServiceProvider().GetRequiredService<ISqlSugarDbRepositoryFactory>().Get<Order>();
+
+            Assert.Equal("order", repository.DbContext.DbKey);
+        }
     }
 }
