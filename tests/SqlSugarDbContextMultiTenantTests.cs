@@ -75,15 +75,15 @@ namespace BelteLin.DbContext.SqlSugar.Tests
         }
 
         [Fact]
-        public void Get_UsesTheAmbientTenantWhenNoneIsGiven()
+        public async Task Get_UsesTheAmbientTenantWhenNoneIsGiven()
         {
             var factory = Factory(Routes);
 
-            var client = Task.Run(() =>
+            var client = await Task.Run(() =>
             {
                 TenantSharedBridge.Instance.Set("t-ambient");
                 return factory.Get("main");
-            }).Result;
+            });
 
             Assert.Equal("main", client.DbKey);
         }
