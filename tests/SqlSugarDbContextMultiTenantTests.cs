@@ -100,17 +100,18 @@ namespace BelteLin.DbContext.SqlSugar.Tests
         }
 
         [Fact]
-        public void Get_AsksTheRouterOnceWithTheGivenServiceCodeElseItsOwn()
+        public void Get_AsksTheRouterOnceForEachServiceCodeWithTheGivenElseItsOwn()
         {
             var router = new RecordingRouter();
             var factory = Factory(Plain, router);
 
             factory.Get("main", "t-code", "billing");
-            factory.Get("main", "t-code");
+            factory.Get("main", "t-code", "billing");
             Assert.Equal(1, router.Calls);
             Assert.Equal("billing", router.AskedServiceCode);
 
-            factory.Get("main", "t-own");
+            factory.Get("main", "t-code");
+            Assert.Equal(2, router.Calls);
             Assert.Equal("orders", router.AskedServiceCode);
         }
 

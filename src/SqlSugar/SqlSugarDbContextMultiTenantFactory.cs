@@ -44,10 +44,12 @@ namespace BelteLin.DbContext.SqlSugar
             }
 
             // This must run before the lookup below. It loads the tenant's routes into the shared
-            // SugarClient cache the first time the tenant is seen.
+            // SugarClient cache the first time the tenant is seen with this service code.
             TenantDbConnInit(tenantId, service_code);
 
-            IEnumerable<DbContextRouteInformation> DbContextRoute = SugarClient.Instance.Get(tenantId);
+            // This key must be built exactly as in TenantDbConnInit, or the lookup misses the
+            // cached entry.
+            IEnumerable<DbContextRouteInformation> DbContextRoute = SugarClient.Instance.Get(tenantId + "|" + service_code);
             // When the router returns no routes, nothing is cached. This call then throws, and the
             // next call asks the router again.
             if (DbContextRoute == null||!DbContextRoute.Any()) throw new JyException("-1", "未查询到数据库配置信息");
@@ -105,7 +107,9 @@ namespace BelteLin.DbContext.SqlSugar
         /// <summary>
         /// The lock is static, so across all factory instances only one thread at a time checks and
         /// fills the cache. This keeps concurrent first requests from calling the router twice for
-        /// one tenant. This cache is keyed by tenant id alone and holds all of the tenant's routes.
+        /// one tenant. This cache is keyed by tenant id and the requested service code, so tenant
+        /// "t1" with service code "orders" is cached under "t1|orders", and holds all of the
+        /// tenant's routes for that service.
         /// </summary>
         private void TenantDbConnInit( string tenant_id, string service_code = "")
         {
@@ -114,7 +118,8 @@ namespace BelteLin.DbContext.SqlSugar
                 if (tenant_id != null)
                 {
                     //1.initialize connection
-                    if (!SugarClient.Instance.exists(tenant_id))
+                    string db_key = tenant_id + "|" + service_code;
+                    if (!SugarClient.Instance.exists(db_key))
                     {
                         // An explicit service_code takes precedence; otherwise the router's own
                         // service_code is used.
@@ -122,7 +127,7 @@ namespace BelteLin.DbContext.SqlSugar
                         List<DbContextRouteInformation> DbContextRouteInfo = _dbContextRouter.GetDbContextRoute(tenant_id, service_code);
                         if (DbContextRouteInfo != null && DbContextRouteInfo.Count > 0)
                         {
-                            SugarClient.Instance.add(tenant_id, DbContextRouteInfo);
+                            SugarClient.Instance.add(db_key, DbContextRouteInfo);
                         }
                     }
                 }
