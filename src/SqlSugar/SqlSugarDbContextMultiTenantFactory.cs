@@ -118,8 +118,8 @@ namespace BelteLin.DbContext.SqlSugar
                 if (tenant_id != null)
                 {
                     //1.initialize connection
-                    string db_key = tenant_id + "|" + service_code;
-                    if (!SugarClient.Instance.exists(db_key))
+                    string cache_key = tenant_id + "|" + service_code;
+                    if (!SugarClient.Instance.exists(cache_key))
                     {
                         // An explicit service_code takes precedence; otherwise the router's own
                         // service_code is used.
@@ -127,7 +127,7 @@ namespace BelteLin.DbContext.SqlSugar
                         List<DbContextRouteInformation> DbContextRouteInfo = _dbContextRouter.GetDbContextRoute(tenant_id, service_code);
                         if (DbContextRouteInfo != null && DbContextRouteInfo.Count > 0)
                         {
-                            SugarClient.Instance.add(db_key, DbContextRouteInfo);
+                            SugarClient.Instance.add(cache_key, DbContextRouteInfo);
                         }
                     }
                 }
@@ -214,8 +214,8 @@ namespace BelteLin.DbContext.SqlSugar
                 if (tenant_id != null)
                 {
                     //1.initialize connection
-                    string db_key = tenant_id + "-" + dbkey;
-                    if (!SugarClient.Instance.exists(db_key))
+                    string cache_key = tenant_id + "-" + dbkey;
+                    if (!SugarClient.Instance.exists(cache_key))
                     {
                         // The router is called without a service code here, unlike
                         // TenantDbConnInit.
@@ -224,10 +224,10 @@ namespace BelteLin.DbContext.SqlSugar
                         {
                             // Only the routes for the requested key are cached under the combined
                             // key. If none match, nothing is cached and the caller throws.
-                            var get = DbContextRouteInfo.Where(w => w.DbKey.Equals(dbkey, StringComparison.OrdinalIgnoreCase));
-                            if (get != null && get.Count() > 0)
+                            var matchedRoutes = DbContextRouteInfo.Where(w => w.DbKey.Equals(dbkey, StringComparison.OrdinalIgnoreCase));
+                            if (matchedRoutes != null && matchedRoutes.Count() > 0)
                             {
-                                SugarClient.Instance.add(db_key, get.ToList());
+                                SugarClient.Instance.add(cache_key, matchedRoutes.ToList());
                             } 
                         }
                     }
