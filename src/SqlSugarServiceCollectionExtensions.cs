@@ -94,7 +94,7 @@ namespace BelteLin.DbContext
         /// <summary>
         /// Register SqlSugarClient with configured database instances.
         /// </summary>
-        /// <param name="builder">IServiceCollection desc.</param>
+        /// <param name="builder">IJTBuilder desc.</param>
         /// <param name="contextLifetime">context lifetime.</param>
         /// <param name="section">Database sections in appsettings.json.</param>
         /// <returns></returns>
@@ -108,7 +108,7 @@ namespace BelteLin.DbContext
         /// <summary>
         /// Register Tenant for Route, including tenantId,dbtype,dbconnectstring,dbkeys...
         /// </summary>
-        /// <param name="builder">IServiceCollection desc.</param>
+        /// <param name="builder">IJTBuilder desc.</param>
         /// <param name="contextLifetime">context lifetime,no suggest!it will initalize mutiple times!</param>
         /// <returns></returns>
         public static IServiceCollection AddSqlSugarDbContextMultiTenant(this IJTBuilder builder, ServiceLifetime contextLifetime = ServiceLifetime.Scoped)

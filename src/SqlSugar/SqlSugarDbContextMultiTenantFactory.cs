@@ -10,7 +10,7 @@ using System.Linq;
 namespace BelteLin.DbContext.SqlSugar
 {
     /// <summary>
-    /// Implement of SqlSugarDbContextMultiTenantFactory
+    /// Implement of ISqlSugarDbContextMultiTenantFactory
     /// </summary>
     public class SqlSugarDbContextMultiTenantFactory : ISqlSugarDbContextMultiTenantFactory
     { 
@@ -40,7 +40,7 @@ namespace BelteLin.DbContext.SqlSugar
 
             if (string.IsNullOrWhiteSpace(tenantId))
             {
-                throw new ArgumentException($"can not find a match dbcontext!");
+                throw new ArgumentException("can not find a match dbcontext!");
             }
 
             // This must run before the lookup below. It loads the tenant's routes into the shared
